@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmModuleInstaller
+{
+    Task InstallAsync(CancellationToken cancellationToken = default);
+}

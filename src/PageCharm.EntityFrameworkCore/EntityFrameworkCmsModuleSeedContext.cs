@@ -1,0 +1,11 @@
+namespace PageCharm;
+
+internal sealed class EntityFrameworkCmsModuleSeedContext : IPageCharmModuleSeedContext
+{
+    public EntityFrameworkCmsModuleSeedContext(IServiceProvider services)
+    {
+        Services = services;
+    }
+
+    public IServiceProvider Services { get; }
+}

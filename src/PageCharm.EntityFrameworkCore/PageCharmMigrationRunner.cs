@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmMigrationRunner
+{
+    Task RunAsync(CancellationToken cancellationToken = default);
+}
