@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmContentResolver
+{
+    Task<PageCharmResolvedContent?> ResolveByPathAsync(string normalizedPath, CancellationToken cancellationToken = default);
+}

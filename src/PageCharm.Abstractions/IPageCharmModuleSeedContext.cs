@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmModuleSeedContext
+{
+    IServiceProvider Services { get; }
+}

@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmSitemapContentProvider
+{
+    IAsyncEnumerable<CmsSitemapEntry> GetEntriesAsync(CancellationToken cancellationToken = default);
+}

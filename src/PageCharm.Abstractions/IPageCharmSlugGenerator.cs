@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmSlugGenerator
+{
+    string GenerateSlug(string value);
+}

@@ -1,0 +1,6 @@
+namespace PageCharm;
+
+public interface IPageCharmUrlNormalizer
+{
+    string NormalizePath(string url);
+}
