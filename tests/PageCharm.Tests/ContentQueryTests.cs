@@ -52,6 +52,7 @@ public abstract class ContentQueryTests : IDisposable
         Assert.Equal(["Alpha"], await Names(News.WhereFieldEquals("featured", true)));
         Assert.Equal(["Beta"], await Names(News.WhereFieldEquals("day", new DateOnly(2026, 2, 1))));
         Assert.Equal(["Alpha"], await Names(News.WhereFieldEquals("time", new TimeOnly(9, 0))));
+        Assert.Equal(["Beta"], await Names(News.WhereFieldEquals("at", new DateTimeOffset(2026, 2, 1, 10, 0, 0, TimeSpan.Zero))));
         Assert.Equal(["Beta"], await Names(News.WhereIntegerFieldBetween("views", min: 15)));
         Assert.Equal(["Alpha"], await Names(News.WhereDecimalFieldBetween("price", max: 2m)));
         Assert.Equal(["Alpha"], await Names(News.WhereDateFieldBetween("day", new DateOnly(2026, 2, 15), new DateOnly(2026, 3, 15))));

@@ -1,6 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using MySqlConnector;
+using Npgsql;
 using PageCharm;
 
 namespace PageCharm.Tests;
@@ -14,6 +16,24 @@ public sealed record TestDatabase(string ProviderName, Func<string> NewConnectio
         "Sqlite",
         () => $"Data Source={Path.Combine(Path.GetTempPath(), $"pagecharm-{Guid.NewGuid():N}.db")}",
         (options, connectionString) => options.UseSqlite(connectionString));
+
+    public static readonly TestDatabase PostgreSql = new(
+        "PostgreSql",
+        () => new NpgsqlConnectionStringBuilder(ServerConnectionString("PAGECHARM_POSTGRESQL")) { Database = NewDatabaseName() }.ConnectionString,
+        (options, connectionString) => options.UseNpgsql(connectionString));
+
+    public static readonly TestDatabase MariaDb = new(
+        "MySql",
+        () => new MySqlConnectionStringBuilder(ServerConnectionString("PAGECHARM_MARIADB")) { Database = NewDatabaseName() }.ConnectionString,
+        (options, connectionString) => options.UseMySql(connectionString, MariaDbVersion.Value));
+
+    private static readonly Lazy<ServerVersion> MariaDbVersion = new(() => ServerVersion.AutoDetect(ServerConnectionString("PAGECHARM_MARIADB")));
+
+    private static string NewDatabaseName() => $"pagecharm_{Guid.NewGuid():N}";
+
+    private static string ServerConnectionString(string variable) =>
+        Environment.GetEnvironmentVariable(variable)
+        ?? throw new InvalidOperationException($"{variable} is not set: run the tests with tests/run-tests.sh, which starts PostgreSQL and MariaDB and sets it.");
 }
 
 /// <summary>
@@ -74,3 +94,7 @@ public abstract class DatabaseFixture(TestDatabase database) : IAsyncLifetime
 }
 
 public sealed class SqliteFixture() : DatabaseFixture(TestDatabase.Sqlite);
+
+public sealed class PostgreSqlFixture() : DatabaseFixture(TestDatabase.PostgreSql);
+
+public sealed class MariaDbFixture() : DatabaseFixture(TestDatabase.MariaDb);
