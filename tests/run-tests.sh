@@ -16,7 +16,7 @@ fi
 
 pg_version=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$pg_version main" || pg_createcluster "$pg_version" main >/dev/null
-pg_ctlcluster "$pg_version" main status >/dev/null 2>&1 || pg_ctlcluster "$pg_version" main start
+pg_isready -q || pg_ctlcluster "$pg_version" main start
 runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
 SELECT 'CREATE ROLE pagecharm LOGIN CREATEDB PASSWORD ''pagecharm'''
 WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'pagecharm') \gexec
