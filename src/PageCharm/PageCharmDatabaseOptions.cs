@@ -15,10 +15,6 @@ public sealed class PageCharmDatabaseOptions
 
     public PageCharmDatabaseOptions UseProvider(string providerName, string connectionString, Action<IServiceCollection> registerServices)
     {
-        ArgumentException.ThrowIfNullOrWhiteSpace(providerName);
-        ArgumentException.ThrowIfNullOrWhiteSpace(connectionString);
-        ArgumentNullException.ThrowIfNull(registerServices);
-
         ProviderName = providerName;
         ConnectionString = connectionString;
         RegisterServices = registerServices;

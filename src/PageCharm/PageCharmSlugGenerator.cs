@@ -6,7 +6,6 @@ internal sealed partial class PageCharmSlugGenerator : IPageCharmSlugGenerator
 {
     public string GenerateSlug(string value)
     {
-        ArgumentNullException.ThrowIfNull(value);
         return NonAlphanumericRuns().Replace(value.ToLowerInvariant(), "-").Trim('-');
     }
 

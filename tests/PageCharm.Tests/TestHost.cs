@@ -61,16 +61,7 @@ internal static class TestHost
         }
 
         var host = builder.Build();
-        try
-        {
-            await host.StartAsync();
-        }
-        catch
-        {
-            host.Dispose();
-            throw;
-        }
-
+        await host.StartAsync();
         return host;
     }
 }
