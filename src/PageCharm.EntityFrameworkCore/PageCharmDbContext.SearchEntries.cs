@@ -15,13 +15,13 @@ public sealed partial class PageCharmDbContext
         var attributes = ContentAttributes
             .AsNoTracking()
             .Where(attribute => contentIds.Contains(attribute.ContentId))
-            .Select(attribute => new { attribute.ContentId, attribute.Alias, attribute.StringValueIndex, attribute.JsonValueIndex })
+            .Select(attribute => new { attribute.ContentId, attribute.Alias, attribute.StringValue, attribute.JsonValue })
             .ToArray();
         ContentSearchEntries.AddRange(attributes.SelectMany(attribute => CreateContentSearchEntries(
             attribute.ContentId,
             attribute.Alias,
-            attribute.StringValueIndex,
-            attribute.JsonValueIndex)));
+            attribute.StringValue,
+            attribute.JsonValue)));
 
         base.SaveChanges();
     }

@@ -225,13 +225,13 @@ public sealed partial class PageCharmDbContext : DbContext
             .AsNoTracking()
             .Where(item => contentIds.Contains(item.Id))
             .SelectMany(item => item.Attributes
-                .Where(attribute => attribute.StringValueIndex != null || attribute.JsonValueIndex != null)
+                .Where(attribute => attribute.StringValue != null || attribute.JsonValue != null)
                 .Select(attribute => new
                 {
                     attribute.ContentId,
                     attribute.Alias,
-                    attribute.StringValueIndex,
-                    attribute.JsonValueIndex,
+                    attribute.StringValue,
+                    attribute.JsonValue,
                 }))
             .ToArrayAsync(cancellationToken);
 
@@ -239,8 +239,8 @@ public sealed partial class PageCharmDbContext : DbContext
             .SelectMany(attribute => CreateContentSearchEntries(
                 attribute.ContentId,
                 attribute.Alias,
-                attribute.StringValueIndex,
-                attribute.JsonValueIndex))
+                attribute.StringValue,
+                attribute.JsonValue))
             .ToArray();
     }
 

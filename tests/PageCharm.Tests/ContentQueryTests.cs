@@ -128,16 +128,17 @@ public abstract class ContentQueryTests : IDisposable
         var query = scope.ServiceProvider.GetRequiredService<IPageCharmContentQuery>();
         var title = await db.ContentAttributes.SingleAsync(a => a.Alias == "title" && a.Content!.Name == "Alpha");
 
-        title.StringValue = "Alpha kiwi";
+        var filler = string.Concat(Enumerable.Repeat("lorem ipsum ", 25));
+        title.StringValue = "Alpha " + filler + "kiwi";
         db.SaveChanges();
         Assert.Equal(["Alpha"], await Names(query.Search("kiwi")));
         Assert.Empty(await Names(query.Search("release")));
 
-        title.StringValue = "Alpha mango";
+        title.StringValue = "Alpha " + filler + "mango";
         await db.SaveChangesAsync();
         Assert.Equal(["Alpha"], await Names(query.Search("mango")));
         Assert.Empty(await Names(query.Search("kiwi")));
-        Assert.Equal(["Alpha mango"], await db.ContentSearchEntries.Where(e => e.ContentId == title.ContentId && e.Alias == "title").Select(e => e.Value).ToListAsync());
+        Assert.Equal([title.StringValue], await db.ContentSearchEntries.Where(e => e.ContentId == title.ContentId && e.Alias == "title").Select(e => e.Value).ToListAsync());
     }
 }
 
