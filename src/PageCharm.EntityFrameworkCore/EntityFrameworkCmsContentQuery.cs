@@ -164,7 +164,7 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
 
     public async Task<CmsContent?> FirstOrDefaultAsync(CancellationToken cancellationToken = default)
     {
-        if (_state.FieldOrderUsesCreatedAtFallback || _state.PublishAtOrderDescending is not null)
+        if (_state.FieldOrderUsesCreatedAtFallback || _state.PublishAtOrderDescending is not null || RequiresClientDateTimeOffsetOrdering())
         {
             var contents = await WithState(_state with { Take = _state.Take == 0 ? 0 : 1 }).ToListAsync(cancellationToken);
             return contents.Count == 0 ? null : contents[0];
@@ -325,7 +325,7 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
                 ? query.OrderByDescending(content => content.PublishAt ?? content.CreatedAt).ThenByDescending(content => content.Id)
                 : query.OrderBy(content => content.PublishAt ?? content.CreatedAt).ThenBy(content => content.Id);
         }
-        else if (_state.FieldOrder is not null)
+        else if (_state.FieldOrder is not null && !_state.FieldOrderUsesCreatedAtFallback && !RequiresClientDateTimeOffsetOrdering())
         {
             query = ApplyFieldOrder(query, _state.FieldOrder);
         }

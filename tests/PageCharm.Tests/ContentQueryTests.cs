@@ -74,6 +74,7 @@ public abstract class ContentQueryTests : IDisposable
         Assert.Equal(["Alpha", "Beta", "Epsilon"], await Names(News.OrderByField("price", CmsContentFieldSortType.DecimalValue)));
         Assert.Equal(["Beta", "Alpha", "Epsilon"], await Names(News.OrderByField("day", CmsContentFieldSortType.DateValue)));
         Assert.Equal(["Alpha", "Beta", "Epsilon"], await Names(News.OrderByField("at", CmsContentFieldSortType.DateTimeValue, descending: true)));
+        Assert.Equal("Alpha", (await News.OrderByField("at", CmsContentFieldSortType.DateTimeValue, descending: true).FirstOrDefaultAsync())!.Name);
         Assert.Equal(["Epsilon", "Beta", "Alpha"], await Names(News.OrderByField("title", descending: true)));
         Assert.Equal(["Epsilon", "Beta", "Alpha"], await Names(News.OrderByFieldOrCreatedAt("day", CmsContentFieldSortType.DateValue)));
         Assert.Equal(["Alpha", "Beta", "Epsilon"], await Names(News.OrderByFieldOrCreatedAt("at", CmsContentFieldSortType.DateTimeValue, descending: true)));
@@ -90,6 +91,8 @@ public abstract class ContentQueryTests : IDisposable
         Assert.Equal(["Alpha"], await Names(News.OrderByFieldOrCreatedAt("day", CmsContentFieldSortType.DateValue).Skip(2).Take(5)));
         Assert.Equal("Alpha", (await News.FirstOrDefaultAsync())!.Name);
         Assert.Null(await News.OrderByPublishAt().Take(0).FirstOrDefaultAsync());
+        Assert.Equal(2, await News.OrderByField("at", CmsContentFieldSortType.DateTimeValue).Skip(1).CountAsync());
+        Assert.Equal(2, await News.OrderByFieldOrCreatedAt("at", CmsContentFieldSortType.DateTimeValue).Skip(1).CountAsync());
     }
 
     [Fact]
