@@ -724,8 +724,9 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
 
         return ApplyContentIdFilter(
             query,
-            assignments.GroupBy(contentTag => contentTag.ContentId)
-                .Where(group => group.Select(contentTag => contentTag.TagId).Distinct().Count() == normalizedTagAliases.Length)
+            assignments.Join(matchingTags, contentTag => contentTag.TagId, tag => tag.Id, (contentTag, tag) => new { contentTag.ContentId, tag.NormalizedAlias })
+                .GroupBy(row => row.ContentId)
+                .Where(group => group.Select(row => row.NormalizedAlias).Distinct().Count() == normalizedTagAliases.Length)
                 .Select(group => group.Key));
     }
 

@@ -68,6 +68,21 @@ public abstract class ContentQueryTests : IDisposable
     }
 
     [Fact]
+    public async Task AllTagsNeedsEachAliasNotTwoTagsOfOneAlias()
+    {
+        using var host = await TestHost.StartAsync(Fixture.Database, modules: new SampleContentModule());
+        await using var scope = host.Services.CreateAsyncScope();
+        var db = scope.ServiceProvider.GetRequiredService<PageCharmDbContext>();
+        var tags = await db.ContentAttributes.SingleAsync(a => a.Alias == "tags" && a.Content!.Name == "Beta");
+        var languages = new CmsTagDictionary { Alias = "languages", NormalizedAlias = "LANGUAGES", Name = "Languages" };
+        var csharp = new CmsTag { Dictionary = languages, Alias = "c-sharp", NormalizedAlias = "C-SHARP", Name = "C#" };
+        tags.Tags.Add(new CmsContentTag { Tag = csharp, ContentId = tags.ContentId, FieldAlias = "tags" });
+        await db.SaveChangesAsync();
+
+        Assert.Equal(["Alpha"], await Names(scope.ServiceProvider.GetRequiredService<IPageCharmContentQuery>().WithAllTags("c-sharp", "ef-core")));
+    }
+
+    [Fact]
     public async Task SortsByFieldTypeCreatedAtFallbackAndPublishDate()
     {
         Assert.Equal(["Beta", "Alpha", "Epsilon"], await Names(News.OrderByField("views", CmsContentFieldSortType.IntegerValue, descending: true)));
