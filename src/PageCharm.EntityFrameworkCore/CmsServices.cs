@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using PageCharm;
 
 namespace PageCharm;
 
@@ -19,7 +18,6 @@ internal sealed class EntityFrameworkCmsContentResolver(PageCharmDbContext dbCon
             .Include(candidate => candidate.RedirectContent)
             .Include(candidate => candidate.Attributes)
             .ThenInclude(attribute => attribute.MediaAssets)
-            .Include(candidate => candidate.Attributes)
             .Include(candidate => candidate.MediaAssets);
 
         var content = string.Equals(normalizedPath, "/", StringComparison.Ordinal)

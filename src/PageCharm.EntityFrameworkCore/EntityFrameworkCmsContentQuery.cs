@@ -10,20 +10,7 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
     private readonly PageCharmDbContext dbContext = dbContext;
     private readonly IPageCharmUrlNormalizer urlNormalizer = urlNormalizer;
     private const string LikeEscape = "!";
-    private readonly CmsContentQueryState _state = new(
-        null,
-        null,
-        null,
-        null,
-        null,
-        false,
-        null,
-        null,
-        null,
-        null,
-        null,
-        null,
-        null);
+    private readonly CmsContentQueryState _state = new();
     private static readonly Regex SearchTokenRegex = new(
         "[\\p{L}\\p{N}_]+",
         RegexOptions.CultureInvariant | RegexOptions.Compiled);
@@ -177,7 +164,7 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
     public async Task<IReadOnlyList<CmsContent>> ToListAsync(CancellationToken cancellationToken = default)
     {
         IReadOnlyList<long> ids;
-        if (_state.PublishAtOrderDescending is { } publishAtOrderDescending)
+        if (_state.PublishAtOrderDescending is not null)
         {
             ids = await LoadPublishAtOrderedIdsAsync(cancellationToken);
         }
@@ -209,7 +196,6 @@ internal sealed partial class EntityFrameworkCmsContentQuery(PageCharmDbContext 
         .Include(content => content.Attributes)
         .ThenInclude(attribute => attribute.Tags)
         .ThenInclude(contentTag => contentTag.Tag)
-        .Include(content => content.Attributes)
         .Include(content => content.MediaAssets);
 
     private async Task<CmsContent?> FirstOrDefaultWithIncludesAsync(IQueryable<CmsContent> query, CancellationToken cancellationToken)

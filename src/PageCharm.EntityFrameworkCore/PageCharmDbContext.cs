@@ -159,8 +159,8 @@ public sealed partial class PageCharmDbContext : DbContext
         {
             if (entry.State is EntityState.Added or EntityState.Modified)
             {
-                entry.Property("StringValueIndex").CurrentValue = PageCharmModelBuilderExtensions.CreateStringValueIndex(entry.Entity.StringValue);
-                entry.Property("JsonValueIndex").CurrentValue = PageCharmModelBuilderExtensions.CreateStringValueIndex(entry.Entity.JsonValue);
+                entry.Property(PageCharmModelBuilderExtensions.StringValueIndexPropertyName).CurrentValue = PageCharmModelBuilderExtensions.CreateStringValueIndex(entry.Entity.StringValue);
+                entry.Property(PageCharmModelBuilderExtensions.JsonValueIndexPropertyName).CurrentValue = PageCharmModelBuilderExtensions.CreateStringValueIndex(entry.Entity.JsonValue);
             }
         }
     }

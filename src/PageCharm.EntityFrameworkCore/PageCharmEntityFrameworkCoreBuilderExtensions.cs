@@ -1,5 +1,3 @@
-using PageCharm;
-
 namespace PageCharm;
 
 public static class PageCharmEntityFrameworkCoreBuilderExtensions
